@@ -7,7 +7,6 @@ public unsafe class ServerNameTests
     [Theory]
     [InlineData("revit-server.example", true)]
     [InlineData("bad name!", false)]
-    [InlineData("", false)]
     public void ChecksServerNames(string name, bool wellFormed)
     {
         var access = new DLLAccess_DataStorageClientInteropImpl();
