@@ -99,7 +99,7 @@ internal static unsafe partial class InteropModule
         return true;
     }
 
-    internal static void ReleaseServerDataFileStreamHandle(QueueHandle* handle)
+    internal static void ReleaseServerDataFileStreamHandle(ServerDataFileStreamHandle* handle)
     {
         ServerDataFileStream* stream = *(ServerDataFileStream**)handle;
         if (stream != null)
@@ -115,17 +115,7 @@ internal static unsafe partial class InteropModule
         return 0ul;
     }
 
-    internal static void ReleaseStdStringBuffer(Records.ArchiveRecord* record)
-    {
-        ulong buffer = (ulong)(*(long*)record);
-        if (buffer != 0ul)
-        {
-            DestroyBufferObject(buffer);
-            ReleaseNativeObject(*(void**)record, 1u);
-        }
-    }
-
-    internal static void ReleaseBufferHandle(SegmentRef* handle)
+    internal static void ReleaseStdStringBuffer(StdStringBuffer* handle)
     {
         ulong buffer = (ulong)(*(long*)handle);
         if (buffer != 0ul)
@@ -135,7 +125,17 @@ internal static unsafe partial class InteropModule
         }
     }
 
-    internal static void DisposeTreeNodeInfoHandle(ScopeHandle* handle)
+    internal static void ReleaseBufferHandle(BufferHandle* handle)
+    {
+        ulong buffer = (ulong)(*(long*)handle);
+        if (buffer != 0ul)
+        {
+            DestroyBufferObject(buffer);
+            ReleaseNativeObject(*(void**)handle, 1u);
+        }
+    }
+
+    internal static void DisposeTreeNodeInfoHandle(TreeNodeInfoHandle* handle)
     {
         DestroyTreeNodeInfo((TreeNodeAllocator.NodeInfo*)handle);
     }
@@ -376,7 +376,7 @@ internal static unsafe partial class InteropModule
         }
     }
 
-    internal static void ReleaseModelSessionTokenHandle(TimestampValue* handle)
+    internal static void ReleaseModelSessionTokenHandle(ModelSessionTokenHandle* handle)
     {
         ModelSessionToken* token = *(ModelSessionToken**)handle;
         if (token != null)
@@ -387,53 +387,53 @@ internal static unsafe partial class InteropModule
         *(long*)handle = 0L;
     }
 
-    internal static void ReleaseModelSessionTokenPointer(FileLock* handle)
+    internal static void ReleaseModelSessionTokenPointer(ModelSessionTokenPointer* handle)
     {
         FreeNativeBlock(*(void**)handle);
         *(long*)handle = 0L;
     }
 
-    internal static void FreeModelIdentityHandle(CounterPair* handle)
+    internal static void FreeModelIdentityHandle(ModelIdentityHandle* handle)
     {
         GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
         gcHandle.Free();
         *(long*)handle = 0L;
     }
 
-    internal static CounterPair* SetModelIdentityHandle(CounterPair* handle, Model.ModelIdentity identity)
+    internal static ModelIdentityHandle* SetModelIdentityHandle(ModelIdentityHandle* handle, Model.ModelIdentity identity)
     {
         GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
         gcHandle.Target = identity;
         return handle;
     }
 
-    internal static Model.ModelIdentity GetModelIdentityFromHandle(CounterPair* handle)
+    internal static Model.ModelIdentity GetModelIdentityFromHandle(ModelIdentityHandle* handle)
     {
         GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
         return (Model.ModelIdentity)gcHandle.Target;
     }
 
-    internal static void FreeDataFormatVersionHandle(BlockOffset* handle)
+    internal static void FreeDataFormatVersionHandle(DataFormatVersionHandle* handle)
     {
         GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
         gcHandle.Free();
         *(long*)handle = 0L;
     }
 
-    internal static Model.DataFormatVersion GetDataFormatVersionFromHandle(BlockOffset* handle)
+    internal static Model.DataFormatVersion GetDataFormatVersionFromHandle(DataFormatVersionHandle* handle)
     {
         GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
         return (Model.DataFormatVersion)gcHandle.Target;
     }
 
-    internal static void FreePermissionsFormatVersionHandle(NodeStamp* handle)
+    internal static void FreePermissionsFormatVersionHandle(PermissionsFormatVersionHandle* handle)
     {
         GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
         gcHandle.Free();
         *(long*)handle = 0L;
     }
 
-    internal static Model.PermissionsFormatVersion GetPermissionsFormatVersionFromHandle(NodeStamp* handle)
+    internal static Model.PermissionsFormatVersion GetPermissionsFormatVersionFromHandle(PermissionsFormatVersionHandle* handle)
     {
         GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)handle));
         return (Model.PermissionsFormatVersion)gcHandle.Target;
@@ -444,7 +444,7 @@ internal static unsafe partial class InteropModule
         return (KingSnapshotForRS*)(*(long*)snapshots + index * 44L);
     }
 
-    internal static void ReleasePermissionsUpdatesHandle(BufferToken* handle)
+    internal static void ReleasePermissionsUpdatesHandle(PermissionsUpdatesHandle* handle)
     {
         PermissionsUpdates* updates = *(PermissionsUpdates**)handle;
         if (updates != null)

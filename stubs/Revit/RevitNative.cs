@@ -78,50 +78,47 @@ internal struct BlockTimerCondition
     internal char condition;
 }
 
-internal struct QueueHandle
+internal struct ServerDataFileStreamHandle
 {
     internal IntPtr value;
 }
 
-internal struct SegmentRef
+internal struct BufferHandle
 {
     internal IntPtr value;
 }
 
-internal static class Records
-{
-    internal struct ArchiveRecord
-    {
-        internal IntPtr value;
-    }
-}
-
-internal struct TimestampValue
+internal struct StdStringBuffer
 {
     internal IntPtr value;
 }
 
-internal struct FileLock
+internal struct ModelSessionTokenHandle
 {
     internal IntPtr value;
 }
 
-internal struct CounterPair
+internal struct ModelSessionTokenPointer
 {
     internal IntPtr value;
 }
 
-internal struct BlockOffset
+internal struct ModelIdentityHandle
 {
     internal IntPtr value;
 }
 
-internal struct NodeStamp
+internal struct DataFormatVersionHandle
 {
     internal IntPtr value;
 }
 
-internal struct BufferToken
+internal struct PermissionsFormatVersionHandle
+{
+    internal IntPtr value;
+}
+
+internal struct PermissionsUpdatesHandle
 {
     internal IntPtr value;
 }
@@ -181,7 +178,7 @@ internal struct ServerDataWriteSequence
 {
 }
 
-internal struct ScopeHandle
+internal struct TreeNodeInfoHandle
 {
 }
 

@@ -51,9 +51,9 @@ public unsafe class NativeInteropTests
     public void KeepsManagedValuesBehindGCHandles()
     {
         var identity = new Model.ModelIdentity(Guid.NewGuid());
-        var identityHandle = new CounterPair { value = GCHandle.ToIntPtr(GCHandle.Alloc(null)) };
-        var dataFormatHandle = new BlockOffset { value = GCHandle.ToIntPtr(GCHandle.Alloc(new Model.DataFormatVersion(2))) };
-        var permissionsFormatHandle = new NodeStamp { value = GCHandle.ToIntPtr(GCHandle.Alloc(new Model.PermissionsFormatVersion(3))) };
+        var identityHandle = new ModelIdentityHandle { value = GCHandle.ToIntPtr(GCHandle.Alloc(null)) };
+        var dataFormatHandle = new DataFormatVersionHandle { value = GCHandle.ToIntPtr(GCHandle.Alloc(new Model.DataFormatVersion(2))) };
+        var permissionsFormatHandle = new PermissionsFormatVersionHandle { value = GCHandle.ToIntPtr(GCHandle.Alloc(new Model.PermissionsFormatVersion(3))) };
 
         Assert.True(InteropModule.SetModelIdentityHandle(&identityHandle, identity) == &identityHandle);
         Assert.Same(identity, InteropModule.GetModelIdentityFromHandle(&identityHandle));
@@ -71,10 +71,10 @@ public unsafe class NativeInteropTests
     [Fact]
     public void ReleasesAndZeroesHandleHolders()
     {
-        var stream = new QueueHandle { value = (IntPtr)InteropModule.AllocateMemory(8) };
-        var token = new TimestampValue { value = (IntPtr)InteropModule.AllocateMemory(8) };
-        var updates = new BufferToken { value = (IntPtr)InteropModule.AllocateMemory(8) };
-        var pointer = new FileLock { value = (IntPtr)InteropModule.AllocateMemory(8) };
+        var stream = new ServerDataFileStreamHandle { value = (IntPtr)InteropModule.AllocateMemory(8) };
+        var token = new ModelSessionTokenHandle { value = (IntPtr)InteropModule.AllocateMemory(8) };
+        var updates = new PermissionsUpdatesHandle { value = (IntPtr)InteropModule.AllocateMemory(8) };
+        var pointer = new ModelSessionTokenPointer { value = (IntPtr)InteropModule.AllocateMemory(8) };
 
         InteropModule.ReleaseServerDataFileStreamHandle(&stream);
         InteropModule.ReleaseModelSessionTokenHandle(&token);
