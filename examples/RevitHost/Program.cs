@@ -10,8 +10,8 @@ internal static unsafe class Program
         Console.WriteLine($"Server data storage created: {storage != null}");
         InteropModule.NativeDelete(storage);
 
-        var nodes = new NativeBlock8A();
-        var hostNodes = new NativeBlock8A();
+        var nodes = new AStringList();
+        var hostNodes = new AStringList();
         Console.WriteLine($"Revit Server nodes: {InteropModule.PopulateRevitServerNodes(&access, &nodes)}, {Join(&nodes)}");
         Console.WriteLine($"Host nodes: {InteropModule.PopulateRevitServerHostNodes(&access, &hostNodes)}, {Join(&hostNodes)}");
 
@@ -34,7 +34,7 @@ internal static unsafe class Program
         Console.WriteLine($"Several Revit applications open: {InteropModule.IsMultipleRevitApplicationsOpen(&access)}");
     }
 
-    private static string Join(NativeBlock8A* list)
+    private static string Join(AStringList* list)
     {
         var names = new string[list->count];
         for (var i = 0; i < list->count; i++)

@@ -13,7 +13,7 @@ internal static unsafe partial class InteropModule
         return *(Guid*)nativeGuid;
     }
 
-    internal static void PopulateList(ArrayList managedList, NativeBlock8A* nativeList)
+    internal static void PopulateList(ArrayList managedList, AStringList* nativeList)
     {
         foreach (string item in managedList)
         {

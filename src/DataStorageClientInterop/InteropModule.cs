@@ -184,7 +184,7 @@ internal static unsafe partial class InteropModule
         }
     }
 
-    internal static bool PopulateRevitServerHostNodes(DLLAccess_DataStorageClientInteropImpl* access, NativeBlock8A* listOfRevitServerHostNodes)
+    internal static bool PopulateRevitServerHostNodes(DLLAccess_DataStorageClientInteropImpl* access, AStringList* listOfRevitServerHostNodes)
     {
         ArrayList hostNodes = null;
         bool result = false;
@@ -203,7 +203,7 @@ internal static unsafe partial class InteropModule
         return result;
     }
 
-    internal static bool PopulateRevitServerNodes(DLLAccess_DataStorageClientInteropImpl* access, NativeBlock8A* listOfRevitServerNodes)
+    internal static bool PopulateRevitServerNodes(DLLAccess_DataStorageClientInteropImpl* access, AStringList* listOfRevitServerNodes)
     {
         ArrayList serverNodes = null;
         try
@@ -439,7 +439,7 @@ internal static unsafe partial class InteropModule
         return (Model.PermissionsFormatVersion)gcHandle.Target;
     }
 
-    internal static KingSnapshotForRS* GetKingSnapshotAt(NativeBlock8B* snapshots, int index)
+    internal static KingSnapshotForRS* GetKingSnapshotAt(KingSnapshotForRSList* snapshots, int index)
     {
         return (KingSnapshotForRS*)(*(long*)snapshots + index * 44L);
     }

@@ -47,13 +47,13 @@ internal unsafe struct AString
     internal char* chars;
 }
 
-internal unsafe struct NativeBlock8A
+internal unsafe struct AStringList
 {
     internal AString* items;
     internal int count;
 }
 
-internal unsafe struct NativeBlock8B
+internal unsafe struct KingSnapshotForRSList
 {
     internal KingSnapshotForRS* items;
 }
@@ -264,7 +264,7 @@ internal static unsafe partial class InteropModule
         *target = *source;
     }
 
-    internal static void AppendAString(NativeBlock8A* list, string value)
+    internal static void AppendAString(AStringList* list, string value)
     {
         list->items = (AString*)Marshal.ReAllocHGlobal((IntPtr)list->items, (IntPtr)((list->count + 1) * sizeof(AString)));
         list->items[list->count++].chars = (char*)Marshal.StringToHGlobalUni(value);

@@ -96,7 +96,7 @@ public unsafe class NativeInteropTests
         var requestCopy = new BorrowRequest();
         new Span<byte>(&request, 40).Fill(7);
         byte* snapshots = stackalloc byte[3 * 44];
-        var block = new NativeBlock8B { items = (KingSnapshotForRS*)snapshots };
+        var block = new KingSnapshotForRSList { items = (KingSnapshotForRS*)snapshots };
 
         InteropModule.CopyAStringToNative(&copy, &source);
         InteropModule.CopyBorrowRequestToNative(&requestCopy, &request);

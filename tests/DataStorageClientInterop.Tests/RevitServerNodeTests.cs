@@ -12,7 +12,7 @@ public unsafe class RevitServerNodeTests
         File.WriteAllText(ServerInfo.RsnIniPath, "localhost Host\n127.0.0.1 Accelerator\n");
     }
 
-    private static string[] Items(NativeBlock8A list)
+    private static string[] Items(AStringList list)
     {
         var items = new string[list.count];
         for (var i = 0; i < list.count; i++)
@@ -26,7 +26,7 @@ public unsafe class RevitServerNodeTests
     public void ListsRevitServerNodesAndHostNodesOfRsnIni()
     {
         var access = new DLLAccess_DataStorageClientInteropImpl();
-        NativeBlock8A nodes = new NativeBlock8A(), hostNodes = new NativeBlock8A(), missing = new NativeBlock8A();
+        AStringList nodes = new AStringList(), hostNodes = new AStringList(), missing = new AStringList();
 
         Assert.True(InteropModule.PopulateRevitServerNodes(&access, &nodes));
         Assert.True(InteropModule.PopulateRevitServerHostNodes(&access, &hostNodes));
