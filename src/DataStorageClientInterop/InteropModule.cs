@@ -257,7 +257,7 @@ internal static unsafe partial class InteropModule
         var source = new UserFileSource();
         try
         {
-            ((PermissionFileSource)source).openPermissionSource(path, permissionsFormatVersion, SourceOption.Write, false);
+            source.openPermissionSource(path, permissionsFormatVersion, SourceOption.Write, false);
             source.writeUserTable(userTable);
         }
         finally
@@ -273,7 +273,7 @@ internal static unsafe partial class InteropModule
         var source = new UserFileSource();
         try
         {
-            ((PermissionFileSource)source).openPermissionSource(path, permissionsFormatVersion, SourceOption.Read, true);
+            source.openPermissionSource(path, permissionsFormatVersion, SourceOption.Read, true);
             source.readUserTable(out userTable);
         }
         finally
@@ -289,7 +289,7 @@ internal static unsafe partial class InteropModule
         var source = new WorksetPermissionFileSource();
         try
         {
-            ((PermissionFileSource)source).openPermissionSource(path, permissionsFormatVersion, SourceOption.Write, false);
+            source.openPermissionSource(path, permissionsFormatVersion, SourceOption.Write, false);
             source.writeAllRecords(worksetCheckouts);
         }
         finally
@@ -305,8 +305,8 @@ internal static unsafe partial class InteropModule
         var source = new WorksetPermissionFileSource();
         try
         {
-            ((PermissionFileSource)source).openPermissionSource(path, permissionsFormatVersion, SourceOption.Read, true);
-            source.readAll((ICollection<Model.PermissionRecord>)records);
+            source.openPermissionSource(path, permissionsFormatVersion, SourceOption.Read, true);
+            source.readAll(records);
         }
         finally
         {
@@ -321,7 +321,7 @@ internal static unsafe partial class InteropModule
         var source = new RequestFileSource();
         try
         {
-            ((PermissionFileSource)source).openPermissionSource(path, permissionsFormatVersion, SourceOption.Write, false);
+            source.openPermissionSource(path, permissionsFormatVersion, SourceOption.Write, false);
             source.writeAll(requestsPack);
         }
         finally
@@ -337,7 +337,7 @@ internal static unsafe partial class InteropModule
         var source = new RequestFileSource();
         try
         {
-            ((PermissionFileSource)source).openPermissionSource(path, permissionsFormatVersion, SourceOption.Read, false);
+            source.openPermissionSource(path, permissionsFormatVersion, SourceOption.Read, false);
             source.readAll(requestsPack);
         }
         finally
