@@ -26,9 +26,8 @@ internal static unsafe partial class InteropModule
 
     internal static long ToUnixTimeSeconds(DateTime managedDateTime)
     {
-        var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-        TimeSpan elapsed = managedDateTime.Subtract(epoch);
-        return (long)((ulong)elapsed.Ticks / 10000000ul);
+        TimeSpan elapsed = managedDateTime.Subtract(DateTime.UnixEpoch);
+        return (long)((ulong)elapsed.Ticks / TimeSpan.TicksPerSecond);
     }
 
     internal static EpisodeId* WriteEpisodeId(EpisodeId* target, Model.EpisodeId managedEpisodeId)
@@ -148,7 +147,7 @@ internal static unsafe partial class InteropModule
 
     internal static DataStorageInterface* CreateServerDataStorage(DLLAccess_DataStorageClientInteropImpl* access)
     {
-        ServerDataStorage* memory = (ServerDataStorage*)NativeNew(96ul);
+        ServerDataStorage* memory = (ServerDataStorage*)NativeNew((ulong)sizeof(ServerDataStorage));
         bool constructed = false;
         ServerDataStorage* storage;
         try
@@ -441,7 +440,7 @@ internal static unsafe partial class InteropModule
 
     internal static KingSnapshotForRS* GetKingSnapshotAt(KingSnapshotForRSList* snapshots, int index)
     {
-        return (KingSnapshotForRS*)(*(long*)snapshots + index * 44L);
+        return (KingSnapshotForRS*)(*(long*)snapshots + index * (long)sizeof(KingSnapshotForRS));
     }
 
     internal static void ReleasePermissionsUpdatesHandle(PermissionsUpdatesHandle* handle)
@@ -457,7 +456,7 @@ internal static unsafe partial class InteropModule
 
     internal static void CopyBorrowRequestToNative(void* destination, BorrowRequest* source)
     {
-        BorrowRequest* target = (BorrowRequest*)PlacementNew(40ul, destination);
+        BorrowRequest* target = (BorrowRequest*)PlacementNew((ulong)sizeof(BorrowRequest), destination);
         bool constructed = false;
         try
         {
